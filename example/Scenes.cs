@@ -47,10 +47,13 @@ public class Scene
         }
     }
 
-    /// <summary>Rounded to two places; angles wrap at 360.</summary>
-    public static string F(float value) => (System.MathF.Round(value, 2) % 360f + 0f).ToString(CultureInfo.InvariantCulture);
+    /// <summary>Rounded to two places.</summary>
+    public static string F(float value) => (System.MathF.Round(value, 2) + 0f).ToString(CultureInfo.InvariantCulture);
 
-    public static string V(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
+    /// <summary>Angles in degrees, where 360 reads as 0.</summary>
+    public static string V(Vector3 v) => "(" + Angle(v.x) + ", " + Angle(v.y) + ", " + Angle(v.z) + ")";
+
+    private static string Angle(float degrees) => F(System.MathF.Round(degrees, 2) % 360f);
 }
 
 public class LaserScene : Scene
