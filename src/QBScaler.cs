@@ -167,12 +167,15 @@ public class QBScaler : MonoBehaviour
             for (int i = 0; i < m_trackedChildren.Count; i++)
             {
                 ChildRigidbodyState state = m_trackedChildren[i];
-                // Only bodies still under the object are put back; others keep their current
-                // state.
-                if (state.Rigidbody != null && state.Rigidbody.transform.IsChildOf(m_currentPhysObj.transform))
+                // Only bodies still under the object get their pose back; every body gets its
+                // kinematic flag back, so dependant bodies outside the hierarchy are not left frozen.
+                if (state.Rigidbody != null)
                 {
-                    state.Rigidbody.transform.localPosition = state.OriginalLocalPosition;
-                    state.Rigidbody.transform.localRotation = state.OriginalLocalRotation;
+                    if (state.Rigidbody.transform.IsChildOf(m_currentPhysObj.transform))
+                    {
+                        state.Rigidbody.transform.localPosition = state.OriginalLocalPosition;
+                        state.Rigidbody.transform.localRotation = state.OriginalLocalRotation;
+                    }
                     state.Rigidbody.velocity = Vector3.zero;
                     state.Rigidbody.angularVelocity = Vector3.zero;
                     state.Rigidbody.isKinematic = state.OriginalKinematic;

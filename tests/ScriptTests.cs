@@ -99,7 +99,7 @@ public class ScriptTests
     }
 
     private const string AFrozen = "A scale 0.5: A kinematic, A part kinematic, A sling kinematic";
-    private const string ARestored = "A scale 1: A free, A part free, A sling kinematic";
+    private const string ARestored = "A scale 1: A free, A part free, A sling free";
     private const string BRestored = "B scale 1: B free, B part free";
 
     [Fact]
